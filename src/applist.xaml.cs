@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
-using VistaBridge.Presentation;
-using VistaBridge.Media;
 
 using ControlCenter;
 using QlClr;

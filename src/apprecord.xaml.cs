@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using System.Threading;
 
 using VistaBridge.UI;
-using VistaBridge.Media;
 
 using ControlCenter;
 
