@@ -103,6 +103,9 @@ namespace AlaunchAsm
 
 		private void OnDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
+			// A double click on a web registration confirms it as OK does.
+			if (IsWebRegSelected)
+				OnOk(sender, e);
 		}
 
 		private void OnCancel(object sender, RoutedEventArgs e)
