@@ -44,7 +44,7 @@ namespace ControlCenter
 		/// <summary>
 		/// True once the mouse has moved beyond the system's drag distance from where it was pressed.
 		/// </summary>
-		public static bool IsDragStarted(Point pressed, Point now)
+		internal static bool IsDragStarted(Point pressed, Point now)
 		{
 			return Math.Abs(now.X - pressed.X) > SystemParameters.MinimumHorizontalDragDistance ||
 				Math.Abs(now.Y - pressed.Y) > SystemParameters.MinimumVerticalDragDistance;
