@@ -1138,11 +1138,14 @@ namespace AlaunchAsm
 		#region INotifyPropertyChanged Implementation
 
 		public event PropertyChangedEventHandler PropertyChanged;
+		public static event EventHandler<PropertyChangedEventArgs> StaticPropertyChanged;
 
 		public void OnPropertyChanged(PropertyChangedEventArgs e)
 		{
 			if (null != PropertyChanged)
 				PropertyChanged(this, e);
+			if (null != StaticPropertyChanged)
+				StaticPropertyChanged(this, e);
 		}
 		#endregion
 
