@@ -1047,8 +1047,10 @@ namespace AlaunchAsm
 				{
 					appIcon = Icon.ExtractAssociatedIcon(sAppFilePath);
 				}
-				return Imaging.CreateBitmapSourceFromHIcon(appIcon.Handle,
+				BitmapSource bitmap = Imaging.CreateBitmapSourceFromHIcon(appIcon.Handle,
 														new System.Windows.Int32Rect(), null);
+				appIcon.Dispose();
+				return bitmap;
 			}
 			catch (Exception)
 			{
@@ -1056,6 +1058,9 @@ namespace AlaunchAsm
 			}
 			return StockIcons.Application;
 		}
+
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		public static unsafe BitmapSource MakeGrayscale(BitmapSource original, QlClr.ApplicationRecordType type)
 		{
@@ -1075,7 +1080,9 @@ namespace AlaunchAsm
 			fixed (byte* bad = badPixelsBytes)
 			{
 				IntPtr bad2 = new IntPtr(bad);
-				image = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, bad2);
+				// The pixels are copied while the buffer is pinned, since it may move afterwards.
+				using (Bitmap pinned = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, bad2))
+					image = new Bitmap(pinned);
 			}
 
 			Bitmap result = new Bitmap(image.Width, image.Height);
@@ -1109,7 +1116,8 @@ namespace AlaunchAsm
 									GraphicsUnit.Pixel, imageAttributes);
 
 				//Draw the wrongdraw sign
-				g.DrawString("!", new Font("Verdana", 16), new SolidBrush(System.Drawing.Color.Red), new PointF(-5, 0));
+				using (Font font = new Font("Verdana", 16))
+					g.DrawString("!", font, System.Drawing.Brushes.Red, new PointF(-5, 0));
 			}
 			else
 			{
@@ -1119,17 +1127,23 @@ namespace AlaunchAsm
 									GraphicsUnit.Pixel, imageAttributes);
 
 				//Draw the wrongdraw sign
-				g.DrawString("!", new Font("Verdana", 50), new SolidBrush(System.Drawing.Color.Red), new PointF(-6, -10));
+				using (Font font = new Font("Verdana", 50))
+					g.DrawString("!", font, System.Drawing.Brushes.Red, new PointF(-6, -10));
 			}
 			//Dispose the Graphics object
 			g.Dispose();
+			imageAttributes.Dispose();
+			image.Dispose();
 
 			// Create the ImageSource for the grayscale image
+			IntPtr hBitmap = result.GetHbitmap();
 			BitmapSource grayBitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-					result.GetHbitmap(),
+					hBitmap,
 					IntPtr.Zero,
 					System.Windows.Int32Rect.Empty,
 					BitmapSizeOptions.FromEmptyOptions());
+			DeleteObject(hBitmap);
+			result.Dispose();
 
 			//return the gray scale image
 			return grayBitmapSource;

@@ -79,7 +79,7 @@ namespace AlaunchAsm
 			ControlCenter.InfraTools.PrepareForDragging(this);
 
 			CommandBindings.Add(new CommandBinding(OnAddCmd, OnAdd, CanAdd));
-			CommandBindings.Add(new CommandBinding(OnDeleteCmd, OnDelete));
+			CommandBindings.Add(new CommandBinding(OnDeleteCmd, OnDelete, CanDelete));
 			CommandBindings.Add(new CommandBinding(OnMoveUpCmd, OnMoveUp, CanMoveUp));
 			CommandBindings.Add(new CommandBinding(OnMoveDownCmd, OnMoveDown, CanMoveDown));
 
@@ -186,6 +186,12 @@ namespace AlaunchAsm
 			}
 		}
 		
+		private void CanDelete(object sender, CanExecuteRoutedEventArgs e)
+		{
+			// Delete requires a selection.
+			e.CanExecute = appList.SelectedIndex >= 0;
+		}
+
 		private void OnMoveUp(object sender, RoutedEventArgs e)
 		{
 			AppRecords.Move(appList.SelectedIndex, appList.SelectedIndex - 1);
