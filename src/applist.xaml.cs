@@ -240,7 +240,7 @@ namespace AlaunchAsm
 		
 		private void OnVisibilityChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			FocusHelper.Focus(Button_2);
+			FocusHelper.Focus(okButton);
 		}
 	}
 }

@@ -287,7 +287,7 @@ namespace AlaunchAsm
 		
 		private void OnVisibilityChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			FocusHelper.Focus(Button_1);
+			FocusHelper.Focus(browseButton);
 		}
 
 		#region INotifyPropertyChanged Members
