@@ -652,8 +652,8 @@ namespace AlaunchAsm
 			// The Hands control exposes one boolean property per finger, named "Finger" plus its
 			// index; finger 3 maps to "Finger3". If no such property exists, GetProperty returns
 			// null and SetValue throws.
-			System.Reflection.PropertyInfo prevFinger = HandsCtl.GetType().GetProperty("Finger" + finger.ToString());
-			prevFinger.SetValue(HandsCtl, true, null);
+			System.Reflection.PropertyInfo fingerProperty = HandsCtl.GetType().GetProperty("Finger" + finger.ToString());
+			fingerProperty.SetValue(HandsCtl, true, null);
 			// Handled is true only on this accepting path. Every rejecting return leaves it false.
 			e.Handled = true;
 

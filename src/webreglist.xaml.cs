@@ -181,9 +181,9 @@ namespace AlaunchAsm
 				// anywhere beneath it is dropped. The root itself is always shown.
 				foreach (object o in subFolders)
 				{
-					AppLaunchPbStuff albc = new AppLaunchPbStuff(o, true);
-					if (albc.MoreStuff.Count > 0)
-						this.MoreStuff.Add(albc);
+					AppLaunchPbStuff subFolder = new AppLaunchPbStuff(o, true);
+					if (subFolder.MoreStuff.Count > 0)
+						this.MoreStuff.Add(subFolder);
 				}
 
 				System.Collections.ArrayList regs = AppLauncher._registrationFolderType.InvokeMember("mRegistrations", BindingFlags.GetField, null, pbObject, args) as System.Collections.ArrayList;
