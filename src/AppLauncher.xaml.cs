@@ -1071,17 +1071,16 @@ namespace AlaunchAsm
 			// Get Stride for bytes
 			int stride = (width * ((original.Format.BitsPerPixel + 7) / 8));
 
-			// Gets Bytes for all pixles in image
-			byte[] badPixelsBytes = new byte[height * stride];
-			original.CopyPixels(badPixelsBytes, stride, 0);
+			// Gets Bytes for all pixels in image
+			byte[] pixelBytes = new byte[height * stride];
+			original.CopyPixels(pixelBytes, stride, 0);
 
 			Bitmap image = null;
 			//Get the source bitmap
-			fixed (byte* bad = badPixelsBytes)
+			fixed (byte* pixels = pixelBytes)
 			{
-				IntPtr bad2 = new IntPtr(bad);
 				// The pixels are copied while the buffer is pinned, since it may move afterwards.
-				using (Bitmap pinned = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, bad2))
+				using (Bitmap pinned = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, new IntPtr(pixels)))
 					image = new Bitmap(pinned);
 			}
 
@@ -1103,30 +1102,30 @@ namespace AlaunchAsm
 			//Sets the color matrix
 			imageAttributes.SetColorMatrix(colorMatrix);
 
-			//To sharpe the wrongdraw corning icon
+			//To sharpen the warning sign
 			g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
 
 			// App icons are squeezed 7 px to the right to leave room for a 16pt "!". Skin icons
 			// stay full size under a 50pt "!".
 			if (type == ApplicationRecordType.App)
 			{
-				//Draw the new image using th image attribute of the color matrix
+				//Draw the new image using the image attribute of the color matrix
 				g.DrawImage(image, new Rectangle(7, 0, image.Width - 7, image.Height),
 									0, 0, image.Width, image.Height,
 									GraphicsUnit.Pixel, imageAttributes);
 
-				//Draw the wrongdraw sign
+				//Draw the warning sign
 				using (Font font = new Font("Verdana", 16))
 					g.DrawString("!", font, System.Drawing.Brushes.Red, new PointF(-5, 0));
 			}
 			else
 			{
-				//Draw the new image using th image attribute of the color matrix
+				//Draw the new image using the image attribute of the color matrix
 				g.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height),
 									0, 0, image.Width, image.Height,
 									GraphicsUnit.Pixel, imageAttributes);
 
-				//Draw the wrongdraw sign
+				//Draw the warning sign
 				using (Font font = new Font("Verdana", 50))
 					g.DrawString("!", font, System.Drawing.Brushes.Red, new PointF(-6, -10));
 			}
