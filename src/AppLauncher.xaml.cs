@@ -283,16 +283,16 @@ namespace AlaunchAsm
 				System.Collections.ArrayList newRecords = new System.Collections.ArrayList(mAddedRecords);
 				mAddedRecords.Clear();
 
-				existingApps[(uint)e.NewValue] = newRecords;
+				existingApps[e.NewValue] = newRecords;
 				ds.IdentifiedUser.Applications = existingApps;
 
 				if (MainWindow.AutoExportUser.CanExecute(null))
 					MainWindow.AutoExportUser.Execute(null);
 
-				ToolTips[(int)e.NewValue] = GetToolTipFromAppRecords(newRecords);
-				AppImages[(int)e.NewValue] = GetIconFromAppRecords(newRecords);
+				ToolTips[e.NewValue] = GetToolTipFromAppRecords(newRecords);
+				AppImages[e.NewValue] = GetIconFromAppRecords(newRecords);
 
-				mFreeFingers.Remove((uint)e.NewValue);
+				mFreeFingers.Remove(e.NewValue);
 				UpdateBiomenuFinger(existingApps);
 
 			}
@@ -315,7 +315,7 @@ namespace AlaunchAsm
 				DataSource ds = DataContext as DataSource;
 				Dictionary<uint, System.Collections.ArrayList> existingApps = ds.IdentifiedUser.Applications;
 
-				System.Collections.ArrayList regs = existingApps[(uint)e.NewValue];
+				System.Collections.ArrayList regs = existingApps[e.NewValue];
 				AppRecordsList records = new AppRecordsList();
 				foreach (QlClr.ApplicationRecord r in regs)
 				{
@@ -398,28 +398,28 @@ namespace AlaunchAsm
 				// becomes free again.
 				if (mAddedRecords.Count == 0)
 				{
-					existingApps.Remove((uint)e.NewValue);
+					existingApps.Remove(e.NewValue);
 					ds.IdentifiedUser.Applications = existingApps;
 					if (MainWindow.AutoExportUser.CanExecute(null))
 						MainWindow.AutoExportUser.Execute(null);
 
-					AppImages[(int)e.NewValue] = null;
-					ToolTips[(int)e.NewValue] = null;
+					AppImages[e.NewValue] = null;
+					ToolTips[e.NewValue] = null;
 					Applications.Remove(e.NewValue);
-					mFreeFingers.Add((uint)e.NewValue);
+					mFreeFingers.Add(e.NewValue);
 				}
 				else
 				{
 					System.Collections.ArrayList newRecords = new System.Collections.ArrayList(mAddedRecords);
 					mAddedRecords.Clear();
 
-					existingApps[(uint)e.NewValue] = newRecords;
+					existingApps[e.NewValue] = newRecords;
 					ds.IdentifiedUser.Applications = existingApps;
 					if (MainWindow.AutoExportUser.CanExecute(null))
 						MainWindow.AutoExportUser.Execute(null);
 
-					ToolTips[(int)e.NewValue] = GetToolTipFromAppRecords(newRecords);
-					AppImages[(int)e.NewValue] = GetIconFromAppRecords(newRecords);
+					ToolTips[e.NewValue] = GetToolTipFromAppRecords(newRecords);
+					AppImages[e.NewValue] = GetIconFromAppRecords(newRecords);
 				}
 				UpdateBiomenuFinger(existingApps);
 			}
@@ -620,7 +620,7 @@ namespace AlaunchAsm
 
 				if (e.NewValue.data.GetDataPresent("Visual"))
 				{
-					AppImages[(int)finger] = e.NewValue.data.GetData(DataFormats.Bitmap) as BitmapSource;
+					AppImages[finger] = e.NewValue.data.GetData(DataFormats.Bitmap) as BitmapSource;
 				}
 			}
 			else if (e.NewValue.data.GetDataPresent(DataFormats.FileDrop))
@@ -634,7 +634,7 @@ namespace AlaunchAsm
 
 				// The icon is rebuilt from the whole list, so appending to a finger switches it to
 				// the numbered icon.
-				AppImages[(int)finger] = GetIconFromAppRecords(addedNewRecords);
+				AppImages[finger] = GetIconFromAppRecords(addedNewRecords);
 			}
 			else
 			{
@@ -642,7 +642,7 @@ namespace AlaunchAsm
 				return;
 			}
 
-			ToolTips[(int)finger] = GetToolTipFromAppRecords(addedNewRecords);
+			ToolTips[finger] = GetToolTipFromAppRecords(addedNewRecords);
 
 			existingApps[finger] = addedNewRecords;
 			ds.IdentifiedUser.Applications = existingApps;

@@ -181,9 +181,7 @@ namespace AlaunchAsm
 				DataSource ds = DataContext as DataSource;
 				WebRegList diag = new WebRegList(ds, AppLauncher._pbClrImpl);
 				diag.Owner = Application.Current.MainWindow;
-				bool? result = diag.ShowDialog();
-				
-				if (result == true && result != null)
+				if (diag.ShowDialog() == true)
 				{
 					object registration = diag._selected._content;
 					object[] args = new object[0];
@@ -199,7 +197,7 @@ namespace AlaunchAsm
 			
 			// Walks up the visual tree and focuses the first enclosing ListBox. If there is none,
 			// the loop ends at the root without changing focus.
-			UIElement parent = appField as UIElement;
+			UIElement parent = appField;
 			while (parent != null)
 			{
 				parent = VisualTreeHelper.GetParent(parent) as UIElement;
